@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -26,6 +29,26 @@ public class YouTubeTests
 			Engine.RunFrame();
 			Thread.Sleep(5);
 		}
+	}
+
+	/// Writes the records to a new folder, serves it with the get_video_info stand-in and points
+	/// the proxy setting at it; returns the folder.
+	static string serve(params (string id, string text)[] records)
+	{
+		string folder = Directory.CreateTempSubdirectory().FullName;
+		foreach (var record in records)
+			File.WriteAllText(Path.Combine(folder, record.id), record.text);
+		HttpClient.DefaultProxy = new WebProxy(new VideoInfoServer(folder).Address);
+		return folder;
+	}
+
+	/// Gets the streaming URLs of a video, running frames until the callback comes.
+	static Dictionary<int, string> getStreamURLs(YouTube youTube, string videoId)
+	{
+		Dictionary<int, string> urls = null;
+		youTube.GetStreamURLs(videoId, u => urls = u);
+		runFrames(() => urls != null);
+		return urls;
 	}
 
 #region Refresh
@@ -58,6 +81,46 @@ public class YouTubeTests
 
 		Assert.False(cancelled);
 		Assert.NotNull(videos);
+	}
+#endregion
+
+#region GetStreamURLs
+	[Fact]
+	public void GetStreamURLsGivesEachITagWithItsRewrittenURL()
+	{
+		string map = "fallback_host=tc1.example&quality=hd720&itag=22&url=" + Uri.EscapeDataString("http://media.example/videoplayback?sig=AB&id=1")
+			+ ",fallback_host=tc2.example&quality=medium&itag=18&url=" + Uri.EscapeDataString("http://media.example/videoplayback?s=CD&id=2");
+		serve(("vid1", "status=ok&url_encoded_fmt_stream_map=" + Uri.EscapeDataString(map) + "&title=T"));
+
+		Dictionary<int, string> urls = getStreamURLs(create(RuntimePlatform.LinuxEditor), "vid1");
+
+		Assert.Equal(new Dictionary<int, string>() {
+			{ 22, "http://media.example/videoplayback?signature=AB&id=1&fallback_host=tc2.example" },
+			{ 18, "http://media.example/videoplayback?signature=CD&id=2" },
+		}, urls);
+	}
+
+	[Fact]
+	public void GetStreamURLsOfAnUnknownVideoGivesAnEmptyMap()
+	{
+		serve();
+		Assert.Empty(getStreamURLs(create(RuntimePlatform.LinuxEditor), "missing"));
+	}
+
+	[Fact]
+	public void GetStreamURLsDropsASecondRequestAndCancelDropsThePendingOne()
+	{
+		serve(("vid1", "status=ok"));
+		YouTube youTube = create(RuntimePlatform.LinuxEditor);
+		List<string> calls = new List<string>();
+		youTube.GetStreamURLs("vid1", u => calls.Add("cancelled"));
+		youTube.GetStreamURLs("vid1", u => calls.Add("dropped"));
+		youTube.Cancel();
+		getStreamURLs(youTube, "vid1");
+		// A later request ends after the earlier ones.
+		getStreamURLs(youTube, "vid1");
+
+		Assert.Empty(calls);
 	}
 #endregion
 }
