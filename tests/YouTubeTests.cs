@@ -7,6 +7,7 @@ using System.Net.Http;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using com.unity3d.player;
 
 // The tests share the engine stand-in's static state: the platform and the frame loop.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -81,6 +82,40 @@ public class YouTubeTests
 
 		Assert.False(cancelled);
 		Assert.NotNull(videos);
+	}
+
+	[Fact]
+	public void RefreshOnAndroidListsTheChannelsUploads()
+	{
+		string folder = serve(("vid2", "title=Second"), ("vid1", "status=ok&title=First+video"));
+		UnityPlayer.currentActivity = new UnityPlayerActivity("user@example.com", folder, "YouTube-refresh");
+		List<YouTube.Video> videos = null;
+		create(RuntimePlatform.Android, "YouTube-refresh").Refresh(v => videos = v);
+		runFrames(() => videos != null);
+
+		Assert.Equal(new[] { "vid1", "vid2" }, videos.ConvertAll(v => v.VideoID));
+		Assert.Equal(new[] { "First video", "Second" }, videos.ConvertAll(v => v.Title));
+		Assert.Equal("https://i.ytimg.com/vi/vid2/default.jpg", videos[1].Thumbnails.Default);
+		Assert.Equal("https://i.ytimg.com/vi/vid2/mqdefault.jpg", videos[1].Thumbnails.Medium);
+		Assert.Equal("https://i.ytimg.com/vi/vid2/hqdefault.jpg", videos[1].Thumbnails.High);
+	}
+
+	[Fact]
+	public void ResetAccountPreferenceForgetsTheAccountAndDropsThePendingRefresh()
+	{
+		UnityPlayer.currentActivity = new UnityPlayerActivity("user@example.com", serve(), "YouTube-reset");
+		YouTube youTube = create(RuntimePlatform.Android, "YouTube-reset");
+		bool dropped = false;
+		Assert.Equal("user@example.com", youTube.GetAccountName());
+		youTube.Refresh(v => dropped = true);
+		youTube.ResetAccountPreference();
+		Assert.Null(youTube.GetAccountName());
+		List<YouTube.Video> videos = null;
+		youTube.Refresh(v => videos = v);
+		runFrames(() => videos != null);
+
+		Assert.False(dropped);
+		Assert.Empty(videos);
 	}
 #endregion
 
