@@ -169,7 +169,7 @@ namespace UnityEngine
 
 		public void Call(string methodName, params object[] args)
 		{
-			Engine.Method(target, methodName, args.Length).Invoke(target, args);
+			Call<object>(methodName, args);
 		}
 
 		public T Call<T>(string methodName, params object[] args)
