@@ -258,16 +258,16 @@ public class YouTube : Backend<YouTube.Video>
 					List<int> itags = new List<int>();
 					List<string> urls = new List<string>();
 					
-					foreach (var param2 in parseQueryString(param.Value))
+					foreach (var streamParam in parseQueryString(param.Value))
 					{
-						if (param2.Key == "url")
+						if (streamParam.Key == "url")
 						{
-							urls.Add(param2.Value);
+							urls.Add(streamParam.Value);
 						}
-						else if (param2.Key == "itag")
+						else if (streamParam.Key == "itag")
 						{
 							int itag;
-							if (int.TryParse(param2.Value, out itag))
+							if (int.TryParse(streamParam.Value, out itag))
 								itags.Add(itag);
 						}
 					}
