@@ -347,11 +347,11 @@ public class YouTube : Backend<YouTube.Video>
 		
 		// The pending callback is taken and cleared before it is invoked, so the callback itself
 		// can start a new Refresh.
-		Callback<List<Video>> list = callback;
+		Callback<List<Video>> refreshCallback = callback;
 		callback = null;
 		
 		// Parse and callback.
-		if (list != null && list.Active && list.Action != null)
+		if (refreshCallback != null && refreshCallback.Active && refreshCallback.Action != null)
 		{
 			List<Video> videos = new List<Video>();
 			
@@ -394,7 +394,7 @@ public class YouTube : Backend<YouTube.Video>
 				}
 			}
 			
-			list.Action(videos);
+			refreshCallback.Action(videos);
 		}
 
 		
